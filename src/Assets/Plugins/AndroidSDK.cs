@@ -1,0 +1,147 @@
+using UnityEngine;
+
+namespace Assets.Plugins
+{
+    /// <summary>
+    /// Forwards calls to the current Unity player activity. Every method uses the object captured
+    /// in the constructor, so calling any of them before it is set throws.
+    /// </summary>
+    public class AndroidSDK
+    {
+        private AndroidJavaObject _ajo;
+
+        public delegate void GlobalCallback(string str);
+
+        private GlobalCallback getNetTypeCallback;
+
+        /// <summary>
+        /// Fetches currentActivity once. Create this only on Android with the Unity player running.
+        /// </summary>
+        public AndroidSDK()
+        {
+            var UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+
+            if (null != UnityPlayer)
+            {
+                _ajo = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+            }
+        }
+
+        /// <summary>
+        /// The result comes back through SetNetType. Only one callback is kept, so a second request
+        /// before the reply replaces the first callback.
+        /// </summary>
+        public void GetNetType(GlobalCallback callback)
+        {
+            getNetTypeCallback = callback;
+            _ajo.Call("GetNetType");
+        }
+
+        public void SetNetType(string netType)
+        {
+            // Calls whatever GetNetType stored; throws if GetNetType has not been called first.
+            getNetTypeCallback(netType);
+        }
+
+        public void OpenNetWorkSetting()
+        {
+            // Flags the no-network view, when one exists, before handing over to the system
+            // network settings.
+            if (GameLoader.noNetWorkView != null)
+            {
+                GameLoader.noNetWorkView.StartCheckNetWork = true;
+            }
+            DebugUtil.Log("打开网络设置");
+            _ajo.Call("openNetWorkSetting");           
+        }
+
+        public string GetDeviceDetail()
+        {
+            DebugUtil.Log("获取设备信息");
+            string deviceDetail = string.Empty;
+            deviceDetail = _ajo.Call<string>("getDeviceDetail");
+            return deviceDetail;
+        }
+
+        public void Restart()
+        {
+            DebugUtil.Log("重启app");
+            _ajo.Call("restart");
+        }
+
+        public void DownLoadGame(string url, string saveName)
+        {
+            DebugUtil.Log("下载安装包");
+            _ajo.Call("DownLoadGame",url,saveName);
+        }
+
+        public void StopDownLoadGame()
+        {
+            DebugUtil.Log("取消下载安装包");
+            _ajo.Call("StopDownLoadGame");
+        }
+
+        public void InstallApk(string saveName)
+        {
+            DebugUtil.Log("安装安装包");
+            _ajo.Call("InstallApk", saveName);
+        }
+
+        public int DeleteApk(string apkName)
+        {
+            DebugUtil.Log("删除apk");
+            int result = 0;
+            // The int codes returned here and by IsExistApk come straight from the activity
+            // method; their meaning is set there.
+            result = _ajo.Call<int>("DeleteApk", apkName);
+            return result;
+        }
+
+        public int IsExistApk(string apkName)
+        {
+            DebugUtil.Log("apk是否存在");
+            int result = 0;
+            result = _ajo.Call<int>("IsExistApk", apkName);
+            return result;
+        }
+
+        public int GetApkSize(string url)
+        {
+            DebugUtil.Log("获取apk大小");
+            int size = 0;
+            size = _ajo.Call<int>("GetApkSize", url);
+            return size;
+        }
+
+        public void CreateSpeech()
+        {
+            _ajo.Call("InitSpeech");
+        }
+
+        public void StartSpeech(string path)
+        {
+            _ajo.Call("StartSpeech", path);
+        }
+
+        public void CancelSpeech()
+        {
+            _ajo.Call("CancelSpeech");
+        }
+
+        public void StopSpeech()
+        {
+            _ajo.Call("StopSpeech");
+        }
+
+        public void PlayVoice(byte[] voice, string path)
+        {
+            // Passes the bytes and the path together in one call to the activity's Play method.
+            _ajo.Call("Play", voice, path);
+        }
+
+        public void StopVoice()
+        {
+            _ajo.Call("StopMusic");
+        }
+    }
+}

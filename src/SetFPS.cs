@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SetFPS : MonoBehaviour 
+{
+	void Awake () 
+	{
+		Application.targetFrameRate = 60;
+	}
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Static entry points for the native USB MIDI layer.
+/// </summary>
+public class iOSBridge {
+	/// <summary>
+	/// "__Internal" resolves these symbols from native code statically linked into the iOS app
+	/// binary.
+	/// </summary>
+	[DllImport ("__Internal")]
+	private static extern void _initSDK();
+	
+	[DllImport ("__Internal")]
+	private static extern void _setParameter(int usbMidiType, int value);
+	
+	[DllImport ("__Internal")]
+	private static extern int _getParameter(int usbMidiType);
+	
+	[DllImport ("__Internal")]
+	private static extern void _note(int key, int velocity, bool open);
+	
+	public static void initSDK(){
+	}
+	
+	public static void setParameter(int usbMidiType, int value){
+	}
+	
+	public static int getParameter(int usbMidiType){
+		int result = 0;
+		return result;
+	}
+	
+	public static void note(int key, int velocity, bool open){
+	}
+}
