@@ -11,6 +11,11 @@ public class DebugUtil
     public const int FILTER_MODULE = 4;
     public const int FILTER_TEMP = 8;
 
+    public class LOGTYPE
+    {
+        public const int GAME_LOADER = FILTER_MODULE;
+    }
+
 
     public static bool EnableLog = true;
 
@@ -96,4 +101,14 @@ public class DebugUtil
             Debug.LogWarning(message, context);
         }
     }
+}
+
+public class LogType
+{
+    public const int GAME_LOADER = DebugUtil.LOGTYPE.GAME_LOADER;
+}
+
+public class LogLevel
+{
+    public const int Dev_Core = DebugUtil.FILTER_MODULE;
 }

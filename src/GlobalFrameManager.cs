@@ -320,6 +320,21 @@ public class GlobalFrameManager
     {
         return this.setRealtimeInterval(callback, miltime, 1, args);
     }
+
+    public void clearRealTimeIntervalByFun(FrameCallback callback)
+    {
+        if (_realTimeObjects == null)
+        {
+            return;
+        }
+        for (int i = _realTimeObjects.Count - 1; i >= 0; i--)
+        {
+            if (_realTimeObjects[i].callback == callback)
+            {
+                _realTimeObjects[i].executeTimes = -1;
+            }
+        }
+    }
     #endregion
 
     #region time定时器

@@ -9,7 +9,8 @@ public class NetManager
 	{
 		NONETWORK,
 		WIFI,
-		MOBILENETWORK
+		MOBILENETWORK,
+		None = NONETWORK
 	}
 
 	/// <summary>

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using com.loader;
 
+public delegate void LoadFinish();
+
 public class ShaderManager : Singleton<ShaderManager>
 {
     private LoadFinish loadFinish;

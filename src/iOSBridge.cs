@@ -22,16 +22,19 @@ public class iOSBridge {
 	private static extern void _note(int key, int velocity, bool open);
 	
 	public static void initSDK(){
+		_initSDK();
 	}
 	
 	public static void setParameter(int usbMidiType, int value){
+		_setParameter(usbMidiType, value);
 	}
 	
 	public static int getParameter(int usbMidiType){
-		int result = 0;
+		int result = _getParameter(usbMidiType);
 		return result;
 	}
 	
 	public static void note(int key, int velocity, bool open){
+		_note(key, velocity, open);
 	}
 }

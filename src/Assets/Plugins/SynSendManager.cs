@@ -13,6 +13,9 @@ namespace Assets.Plugins
 
         private bool _isWorking = false;
 
+        //同步命令发送的地址
+        public static IPAddress sendAddress = IPAddress.Broadcast;
+
         /**是否接收其它端口的数据*/
         public bool isReceiving = false;
 
@@ -60,7 +63,7 @@ namespace Assets.Plugins
                 
                 if (_sendEndpoint == null)
                 {
-                    _sendEndpoint = new IPEndPoint(IPAddress.Broadcast, 7788);
+                    _sendEndpoint = new IPEndPoint(sendAddress, 7788);
                 }
 
                 string sendStr = _id + ";" + type + ";" + content;

@@ -7,6 +7,33 @@ using com.loader;
 
 namespace com.loader
 {
+    public delegate void LoadAssetFinish(BaseLoader loader);
+
+    public enum DownLoadState
+    {
+        Init,
+        Loading,
+        Loaded,
+        LoadFailure,
+        Stored,
+        StoreFailure
+    }
+
+    public enum AssetType
+    {
+        ASSET_BUNDLE,
+        RESOURCES,
+        EFFECT
+    }
+
+    public class VersionXmlNode
+    {
+        public string url;
+        public string md5;
+        public double size;
+        public System.Xml.XmlElement element;
+    }
+
     public class AssetManager : MonoBehaviour
     {
         private static volatile AssetManager _instance;
@@ -227,9 +254,9 @@ namespace com.loader
             return loadAsset(FilePath.dataPath,url,assetDic,callBack,AssetType.ASSET_BUNDLE,immediately,unload,failCallBack,false,otherCallBack) as WwwLoader;
         }
 
-        public WwwLoader updateAssetBundle(string path, string fileName, Dictionary<string, BaseLoader> assetDic = null, LoadAssetFinish callBack = null, bool immediately = false, bool unload = false, LoadAssetFinish failCallBack = null, bool storeLocal = false)
+        public WwwLoader updateAssetBundle(string path, string fileName, Dictionary<string, BaseLoader> assetDic = null, LoadAssetFinish callBack = null, bool immediately = false, bool unload = false, LoadAssetFinish onLoadFail = null, bool isHotUpdate = false)
         {
-            return loadAsset(path, fileName, assetDic, callBack, AssetType.ASSET_BUNDLE, immediately, unload, failCallBack, storeLocal) as WwwLoader;
+            return loadAsset(path, fileName, assetDic, callBack, AssetType.ASSET_BUNDLE, immediately, unload, onLoadFail, isHotUpdate) as WwwLoader;
         }
 
         public ResourcesLoader loadResources(string path, string fileName, Dictionary<string, BaseLoader> assetDic, LoadAssetFinish callBack = null, bool unLoad = false, string extension = "")
@@ -627,6 +654,23 @@ namespace com.loader
         }
         public override IEnumerator loadAsset()
         {
+            string url = getUrl(false);
+            if (!string.IsNullOrEmpty(extension))
+            {
+                url += "." + extension;
+            }
+            content = Resources.Load<Object>(url);
+            TextAsset textAsset = content as TextAsset;
+            if (textAsset != null)
+            {
+                data = textAsset.bytes;
+            }
+            state = DownLoadState.Loaded;
+            if (assetFinishCallback != null)
+            {
+                assetFinishCallback(this);
+            }
+            assetFinishCallback = null;
             return null;
         }
     }

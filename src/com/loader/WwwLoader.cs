@@ -1,5 +1,4 @@
 using Assets.Plugins;
-using com.game;
 using com.loader;
 using System;
 using System.Collections;
@@ -17,6 +16,7 @@ namespace com.loader
 			UI,
 			EFFECT,
 			ANIMATION,
+			CHARACTER,
 			NONE
 		}
 
