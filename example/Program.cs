@@ -11,7 +11,7 @@ using System.Threading;
 using Assets.Plugins;
 using UnityEngine;
 
-class Program
+public class Program
 {
     static int Main(string[] args)
     {
@@ -21,16 +21,9 @@ class Program
         EngineHost.DataPath = Path.Combine(bin, "data");
         Directory.CreateDirectory(EngineHost.PersistentDataPath);
 
-        int port = FreePort();
-        Process server = Process.Start(new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1 --directory \"" + Path.Combine(bin, "update") + "\"")
-        {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        });
+        Process server = Serve(Path.Combine(bin, "update"));
         try
         {
-            WaitForPort(port);
-            FilePath.targetFilePath = "http://127.0.0.1:" + port + "/";
             return Run(Array.IndexOf(args, "--log") >= 0);
         }
         finally
@@ -39,7 +32,22 @@ class Program
         }
     }
 
-    static int Run(bool log)
+    /// <summary>Serves the folder on 127.0.0.1 with python3 and points FilePath.targetFilePath at it.</summary>
+    public static Process Serve(string folder)
+    {
+        int port = FreePort();
+        Process server = Process.Start(new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1 --directory \"" + folder + "\"")
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+        });
+        WaitForPort(port);
+        FilePath.targetFilePath = "http://127.0.0.1:" + port + "/";
+        return server;
+    }
+
+    /// <summary>The boot scene: "UI Root" with UIRoot and its "Camera" with UICamera, and the object with GameLoader and LogoControl.</summary>
+    public static GameObject BootScene()
     {
         GameObject uiRoot = new GameObject("UI Root");
         uiRoot.AddComponent<UIRoot>();
@@ -49,6 +57,12 @@ class Program
         GameObject boot = new GameObject("GameLoader");
         boot.AddComponent<GameLoader>();
         boot.AddComponent<LogoControl>();
+        return boot;
+    }
+
+    static int Run(bool log)
+    {
+        BootScene();
         DebugUtil.EnableLog = log;
 
         string shown = null;
@@ -100,7 +114,8 @@ class Program
         return scene == null ? null : (string)scene.GetType().GetField("curSceneName").GetValue(scene);
     }
 
-    static string FindPacked(string dir)
+    /// <summary>The folder the build packs StreamingAssets and the update files into.</summary>
+    public static string FindPacked(string dir)
     {
         while (!Directory.Exists(Path.Combine(dir, "bin", "StreamingAssets")))
         {

@@ -20,12 +20,8 @@ public static class GameScene
     internal static void SetFolders()
     {
         Root = Path.Combine(Path.GetTempPath(), "boot-tests-" + Environment.ProcessId);
-        string packed = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(packed, "bin", "StreamingAssets")))
-        {
-            packed = Path.GetDirectoryName(packed.TrimEnd('/'));
-        }
-        packed = Path.Combine(packed, "bin");
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Root, true);
+        string packed = Program.FindPacked(AppContext.BaseDirectory);
         Copy(Path.Combine(packed, "StreamingAssets"), Path.Combine(Root, "StreamingAssets"));
         Copy(Path.Combine(packed, "update"), Path.Combine(Root, "update"));
         EngineHost.StreamingAssetsPath = Path.Combine(Root, "StreamingAssets");
@@ -35,7 +31,7 @@ public static class GameScene
         Directory.CreateDirectory(EngineHost.ResourcesPath);
     }
 
-    static void Copy(string from, string to)
+    public static void Copy(string from, string to)
     {
         foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
         {
@@ -79,18 +75,10 @@ public static class GameScene
         DebugUtil.filterParam = int.MaxValue;
     }
 
-    /// <summary>The boot scene: "UI Root" with UIRoot and its "Camera" with UICamera, and the object with GameLoader and LogoControl.</summary>
+    /// <summary>The boot scene as the start makes it.</summary>
     public static GameObject Boot()
     {
-        GameObject uiRoot = new GameObject("UI Root");
-        uiRoot.AddComponent<UIRoot>();
-        GameObject camera = new GameObject("Camera");
-        camera.transform.parent = uiRoot.transform;
-        camera.AddComponent<UICamera>();
-        GameObject boot = new GameObject("GameLoader");
-        boot.AddComponent<GameLoader>();
-        boot.AddComponent<LogoControl>();
-        return boot;
+        return Program.BootScene();
     }
 
     /// <summary>A static value of the hot-update assembly, by type and member name.</summary>

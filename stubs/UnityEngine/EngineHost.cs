@@ -22,6 +22,11 @@ namespace UnityEngine
         public static AndroidJavaObject Activity { get; set; } = new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity");
         public static bool QuitCalled { get; set; }
         public static List<string> OpenedUrls { get; } = new List<string>();
+        // What DontDestroyOnLoad was asked to keep, and what GUILayout drew ("Label:text", "Button:text", ...).
+        public static List<Object> KeptOnLoad { get; } = new List<Object>();
+        public static List<string> Gui { get; } = new List<string>();
+        // The GUILayout.Button with this text reports a click.
+        public static string GuiClick { get; set; }
 
         internal static List<GameObject> sceneObjects = new List<GameObject>();
         internal static double time, fixedTime;
@@ -53,6 +58,9 @@ namespace UnityEngine
             PlayerPrefs.DeleteAllInternal();
             QuitCalled = false;
             OpenedUrls.Clear();
+            KeptOnLoad.Clear();
+            Gui.Clear();
+            GuiClick = null;
             Activity = new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity");
             Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Shader.loaded.Clear();
@@ -131,7 +139,7 @@ namespace UnityEngine
 
         internal static MethodInfo FindMethod(Type type, string name, int paramCount)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + paramCount;
+            string key = type.TypeHandle.Value + ":" + name + ":" + paramCount;
             MethodInfo found;
             if (methodCache.TryGetValue(key, out found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)

@@ -136,9 +136,9 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static void Label(string text) { }
-        public static bool Button(string text) { return false; }
-        public static void BeginHorizontal() { }
-        public static void EndHorizontal() { }
+        public static void Label(string text) { EngineHost.Gui.Add("Label:" + text); }
+        public static bool Button(string text) { EngineHost.Gui.Add("Button:" + text); return text == EngineHost.GuiClick; }
+        public static void BeginHorizontal() { EngineHost.Gui.Add("BeginHorizontal"); }
+        public static void EndHorizontal() { EngineHost.Gui.Add("EndHorizontal"); }
     }
 }

@@ -64,7 +64,7 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
+        public static void DontDestroyOnLoad(Object target) { EngineHost.KeptOnLoad.Add(target); }
     }
 
     public class GameObject : Object

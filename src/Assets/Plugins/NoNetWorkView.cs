@@ -239,9 +239,13 @@ public class NoNetWorkView : MonoBehaviour
 			return;
 		}
 
-		// The whole text must equal one of the three known forms; only then is it swapped for the
-		// placeholder, which is then replaced with the current network name.
-		if (_detailLabel.text.Equals("当前网络:无"))
+		// The whole text must equal the bare prefix or one of the three known forms; only then is it
+		// swapped for the placeholder, which is then replaced with the current network name.
+		if (_detailLabel.text.Equals("当前网络:"))
+		{
+			_detailLabel.text = "&heheda";
+		}
+		else if (_detailLabel.text.Equals("当前网络:无"))
 		{
 			_detailLabel.text  = _detailLabel.text.Replace("当前网络:无", "&heheda");
 		}
