@@ -104,7 +104,7 @@ public class Program
         return go == null ? "" : go.GetComponent<UILabel>().text;
     }
 
-    static string SceneName()
+    public static string SceneName()
     {
         if (GameGlobalSDKSingle.assembly == null)
         {

@@ -66,15 +66,7 @@ static class Player
 
     public static bool WaitForPrompt() { return EngineHost.RunUntil(() => PromptShown, 3000); }
 
-    public static string Scene
-    {
-        get
-        {
-            if (GameGlobalSDKSingle.assembly == null) return null;
-            object scene = GameGlobalSDKSingle.assembly.GetType("Assets.Scripts.Client.SceneManager").GetProperty("Instance").GetValue(null);
-            return scene == null ? null : (string)scene.GetType().GetField("curSceneName").GetValue(scene);
-        }
-    }
+    public static string Scene { get { return Program.SceneName(); } }
 
     public static bool ReachLogin() { return EngineHost.RunUntil(() => Scene == "Login", 3000); }
 

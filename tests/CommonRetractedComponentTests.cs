@@ -28,15 +28,6 @@ public class CommonRetractedComponentTests
 
     void Click() { UIEventListener.Get(btn).onClick(btn); }
 
-    static void Run(int frames)
-    {
-        for (int i = 0; i < frames; i++)
-        {
-            EngineHost.Frame();
-            GlobalFrameManager.GetInstance().Update();
-        }
-    }
-
     [Fact]
     public void ClickRetractsThenExpands()
     {
@@ -46,23 +37,23 @@ public class CommonRetractedComponentTests
         Click();
         Assert.True(c.OnMove);
         Assert.True(btn.GetComponent<TweenRotation>().enabled);
-        Run(3);
+        GameScene.RunTimedFrames(3);
         Assert.True(a.localPosition.y < 0 && a.localPosition.y > -100);
         Click();
-        Run(8);
+        GameScene.RunTimedFrames(8);
         Assert.False(c.OnMove);
         Assert.False(c.CurState);
         Assert.Equal(Target, a.localPosition);
         Assert.Equal(Target, b.localPosition);
         Assert.False(a.gameObject.activeSelf || b.gameObject.activeSelf);
         // The tweens ended the move first, so the fallback timer must not flip it back.
-        Run(10);
+        GameScene.RunTimedFrames(10);
         Assert.False(c.CurState);
         Assert.Equal(new[] { true, true }, started);
 
         Click();
         Assert.True(a.gameObject.activeSelf && b.gameObject.activeSelf);
-        Run(11);
+        GameScene.RunTimedFrames(11);
         Assert.True(c.CurState);
         Assert.Equal(PosA, a.localPosition);
         Assert.Equal(PosB, b.localPosition);
@@ -89,11 +80,11 @@ public class CommonRetractedComponentTests
         partner.PlayPingPong();
         Click();
         Assert.False(c.OnMove);
-        Run(22);
+        GameScene.RunTimedFrames(22);
         c.PlayPingPong();
         Click();
         Assert.False(c.OnMove);
-        Run(22);
+        GameScene.RunTimedFrames(22);
         Click();
         Assert.True(c.OnMove);
     }
@@ -103,9 +94,9 @@ public class CommonRetractedComponentTests
     {
         CommonRetractedComponent c = Make(reusedTween: true);
         Click();
-        Run(11);
+        GameScene.RunTimedFrames(11);
         Assert.True(c.OnMove);
-        Run(2);
+        GameScene.RunTimedFrames(2);
         Assert.False(c.OnMove);
         Assert.False(c.CurState);
         Assert.Equal(Target, a.localPosition);

@@ -81,6 +81,16 @@ public static class GameScene
         return Program.BootScene();
     }
 
+    /// <summary>Frames as the game runs them once MainGame is up: the engine frame, then GlobalFrameManager's Update.</summary>
+    public static void RunTimedFrames(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            EngineHost.Frame();
+            GlobalFrameManager.GetInstance().Update();
+        }
+    }
+
     /// <summary>A static value of the hot-update assembly, by type and member name.</summary>
     public static object HotValue(string typeName, string member)
     {

@@ -10,14 +10,12 @@ public class GlobalFrameManagerTests
 
     public GlobalFrameManagerTests() { GameScene.Reset(); }
 
-    // Runs frames as the game does: the engine frame, then the manager's Update.
     void Run(int frames)
     {
         for (int i = 0; i < frames; i++)
         {
-            EngineHost.Frame();
             frame++;
-            gfm.Update();
+            GameScene.RunTimedFrames(1);
         }
     }
 

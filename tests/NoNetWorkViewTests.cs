@@ -31,10 +31,6 @@ public class NoNetWorkViewTests
 
     GameObject Part(string path) { return view.transform.Find(path).gameObject; }
 
-    string Detail { get { return Part("panel/detail").GetComponent<UILabel>().text; } }
-
-    void Click(string path) { GameObject go = Part(path); UIEventListener.Get(go).onClick(go); }
-
     [Fact]
     public void EachTypeShowsItsButtonsAndEachButtonHidesThenRunsItsCallback()
     {
@@ -56,13 +52,13 @@ public class NoNetWorkViewTests
         Assert.Equal("one", Part("panel/Button/btn/Text").GetComponent<UILabel>().text);
         Assert.Equal("one", Part("panel/Button/choose1/label").GetComponent<UILabel>().text);
         Assert.Equal("two", Part("panel/Button/choose2/label").GetComponent<UILabel>().text);
-        Assert.Equal("text", Detail);
+        Assert.Equal("text", Player.Prompt);
 
         foreach (string button in buttons)
         {
             view.SetViewType(ViewType.DoubleBtn, "one", "two", "text",
                 () => ran.Add("1" + view.gameObject.activeSelf), () => ran.Add("2" + view.gameObject.activeSelf), () => ran.Add("cancel" + view.gameObject.activeSelf));
-            Click(button);
+            Player.Tap(button);
             Assert.False(view.gameObject.activeSelf);
         }
         Assert.Equal(new[] { "1False", "2False", "cancelFalse", "1False" }, ran);
@@ -74,11 +70,11 @@ public class NoNetWorkViewTests
         view.SetViewType(ViewType.SingleBtn, "ok", "", "当前网络:WIFI", null);
         EngineHost.Reachability = NetworkReachability.ReachableViaCarrierDataNetwork;
         EngineHost.SendFocus(true);
-        Assert.Equal("当前网络:移动网络", Detail);
+        Assert.Equal("当前网络:移动网络", Player.Prompt);
 
         view.SetViewType(ViewType.SingleBtn, "ok", "", "当前网络:", null);
         EngineHost.Frame();
-        Assert.Equal("当前网络:移动网络", Detail);
+        Assert.Equal("当前网络:移动网络", Player.Prompt);
     }
 
     // Polling as after the settings button: no network, a HotUpdate at its first step; the first check runs next frame.
@@ -90,7 +86,7 @@ public class NoNetWorkViewTests
         view.StartCheckNetWork = true;
         view.OnApplicationFocus(true);
         EngineHost.Frame();
-        return GameObject.Find("loadingText").GetComponent<UILabel>();
+        return Player.Label("loadingText");
     }
 
     [Fact]

@@ -9,15 +9,6 @@ public class SynSendManagerTests
 {
     public SynSendManagerTests() { GameScene.Reset(); }
 
-    static void Run(int frames)
-    {
-        for (int i = 0; i < frames; i++)
-        {
-            EngineHost.Frame();
-            GlobalFrameManager.GetInstance().Update();
-        }
-    }
-
     static string Receive(UdpClient client)
     {
         IPEndPoint from = null;
@@ -35,20 +26,20 @@ public class SynSendManagerTests
         {
             m.SetState(true);
             m.Send(1, "early");
-            Run(31);
+            GameScene.RunTimedFrames(31);
             m.Send(2, "a/b");
             string first = Receive(client);
             Assert.EndsWith(";2;a/b", first);
             int id = int.Parse(first.Split(';')[0]);
-            Run(29);
+            GameScene.RunTimedFrames(29);
             Assert.Equal(0, client.Available);
-            Run(2);
+            GameScene.RunTimedFrames(2);
             Assert.Equal(first, Receive(client));
-            Run(29);
+            GameScene.RunTimedFrames(29);
             Assert.Equal(0, client.Available);
-            Run(2);
+            GameScene.RunTimedFrames(2);
             Assert.Equal(first, Receive(client));
-            Run(40);
+            GameScene.RunTimedFrames(40);
             Assert.Equal(0, client.Available);
 
             // Type 6 goes only for PianoSetting; ids grow with each command sent.
@@ -59,7 +50,7 @@ public class SynSendManagerTests
             m.Send(3, "off");
             m.SetState(true);
             m.Send(4, "restarted");
-            Run(31);
+            GameScene.RunTimedFrames(31);
             m.Send(5, "on");
             Assert.Equal((id + 1) + ";6;PianoSetting/x", Receive(client));
             Assert.Equal((id + 2) + ";5;on", Receive(client));

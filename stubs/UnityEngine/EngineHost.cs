@@ -229,13 +229,19 @@ namespace UnityEngine
             Behaviour b = c as Behaviour;
             if ((object)b != null)
             {
-                if (b.onEnableSent) { b.onEnableSent = false; Send(b, "OnDisable"); }
-                StopAll(b);
-                CancelInvokes(b as MonoBehaviour, null);
+                Retire(b);
                 if (b.awoken && c.gameObject.Live) Send(b, "OnDestroy");
             }
             c.destroyed = true;
             c.gameObject.components.Remove(c);
+        }
+
+        // Before OnDestroy: OnDisable, and the behaviour's coroutines and invokes end.
+        static void Retire(Behaviour b)
+        {
+            if (b.onEnableSent) { b.onEnableSent = false; Send(b, "OnDisable"); }
+            StopAll(b);
+            CancelInvokes(b as MonoBehaviour, null);
         }
 
         internal static void DestroyGameObject(GameObject go)
@@ -251,12 +257,7 @@ namespace UnityEngine
             foreach (Component c in go.components.ToArray())
             {
                 Behaviour b = c as Behaviour;
-                if ((object)b != null && !b.destroyed)
-                {
-                    if (b.onEnableSent) { b.onEnableSent = false; Send(b, "OnDisable"); }
-                    StopAll(b);
-                    CancelInvokes(b as MonoBehaviour, null);
-                }
+                if ((object)b != null && !b.destroyed) Retire(b);
             }
             foreach (Component c in go.components.ToArray())
             {
