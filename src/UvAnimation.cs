@@ -141,6 +141,7 @@ public class UvAnimation : MonoBehaviour
     public void reset()
     {
         isFinish = false;
+        delay = fDelay;
         fStartTime = Time.time;
     }
 }

@@ -18,7 +18,7 @@ public class CommonRetractedComponentTests
         b = new GameObject("b").transform;
         a.localPosition = PosA;
         b.localPosition = PosB;
-        if (reusedTween) a.gameObject.AddComponent<TweenPosition>();
+        if (reusedTween) a.gameObject.AddComponent<TweenPosition>().from = new Vector3(50, 50, 0);
         btn = new GameObject("btn");
         btn.AddComponent<TweenRotation>();
         CommonRetractedComponent c = new GameObject("panel").AddComponent<CommonRetractedComponent>();
@@ -49,7 +49,7 @@ public class CommonRetractedComponentTests
         // The tweens ended the move first, so the fallback timer must not flip it back.
         GameScene.RunTimedFrames(10);
         Assert.False(c.CurState);
-        Assert.Equal(new[] { true, true }, started);
+        Assert.Equal(new[] { true }, started);
 
         Click();
         Assert.True(a.gameObject.activeSelf && b.gameObject.activeSelf);
@@ -57,7 +57,7 @@ public class CommonRetractedComponentTests
         Assert.True(c.CurState);
         Assert.Equal(PosA, a.localPosition);
         Assert.Equal(PosB, b.localPosition);
-        Assert.Equal(new[] { true, true, false, false }, started);
+        Assert.Equal(new[] { true, false }, started);
 
         c.Reset(false);
         Assert.Equal(Target, b.localPosition);
@@ -81,6 +81,9 @@ public class CommonRetractedComponentTests
         Click();
         Assert.False(c.OnMove);
         GameScene.RunTimedFrames(22);
+        Assert.True(partner.CurState);
+        Assert.True(a.gameObject.activeSelf);
+        Assert.Equal(PosA, a.localPosition);
         c.PlayPingPong();
         Click();
         Assert.False(c.OnMove);
@@ -90,10 +93,11 @@ public class CommonRetractedComponentTests
     }
 
     [Fact]
-    public void TimerEndsAMoveWithoutFinishCallback()
+    public void TimerEndsAMoveWithoutFinishCallbackUnlessThePanelIsDestroyed()
     {
-        CommonRetractedComponent c = Make(reusedTween: true);
+        CommonRetractedComponent c = Make();
         Click();
+        a.GetComponent<TweenPosition>().enabled = false;
         GameScene.RunTimedFrames(11);
         Assert.True(c.OnMove);
         GameScene.RunTimedFrames(2);
@@ -101,5 +105,24 @@ public class CommonRetractedComponentTests
         Assert.False(c.CurState);
         Assert.Equal(Target, a.localPosition);
         Assert.False(a.gameObject.activeSelf);
+
+        c = Make();
+        Click();
+        a.GetComponent<TweenPosition>().enabled = false;
+        Object.Destroy(c.gameObject);
+        GameScene.RunTimedFrames(13);
+        Assert.True(a.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ReusedTweenKeepsItsItemInPlaceAndEndsAPingPong()
+    {
+        CommonRetractedComponent c = Make(reusedTween: true);
+        Assert.Equal(PosA, a.localPosition);
+        c.PlayPingPong();
+        GameScene.RunTimedFrames(22);
+        Assert.True(c.CurState);
+        Click();
+        Assert.True(c.OnMove);
     }
 }

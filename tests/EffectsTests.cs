@@ -125,6 +125,14 @@ public class EffectsTests
             seen += Offset(grid);
         }
         Assert.Equal("(0.0, 0.5)(0.5, 0.5)(0.0, 0.0)(0.5, 0.0)(0.0, 0.5)", seen);
+        // reset() waits the delay again, then starts at the first tile.
+        GameObject delayed = Uv(UvAnimation.PlayMode.Loop, 2, 0.15f);
+        EngineHost.RunFrames(8);
+        delayed.GetComponent<UvAnimation>().reset();
+        EngineHost.Frame();
+        Assert.Equal("(-1.0, 0.0)", Offset(delayed).ToString());
+        EngineHost.RunFrames(4);
+        Assert.Equal("(0.0, 0.5)", Offset(delayed).ToString());
 
         GameObject once = Uv(UvAnimation.PlayMode.Once, 1);
         GameObject loop = Uv(UvAnimation.PlayMode.Loop, 1);

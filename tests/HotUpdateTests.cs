@@ -154,6 +154,12 @@ public class HotUpdateTests
 
             boot.SendMessage("DownLoadGameCallback", "-1");
             Assert.Equal(2, Calls("GetApkSize"));
+            // The stall checker ends with the result; a new tap starts one that stops a stalled download.
+            EngineHost.RunFrames(630);
+            Assert.Equal(0, Calls("StopDownLoadGame"));
+            Player.Tap("panel/Button/btn");
+            EngineHost.RunFrames(301);
+            Assert.Equal(1, Calls("StopDownLoadGame"));
             boot.SendMessage("DownLoadGameCallback", "-2");
             Assert.Equal(3, Calls("GetApkSize"));
             Assert.False(EngineHost.QuitCalled);

@@ -1,6 +1,9 @@
 // Stand-in for the Unity engine: Time, Application, Screen, PlayerPrefs, Debug and the Android bridge.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -46,21 +49,48 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        static Dictionary<string, object> values = new Dictionary<string, object>();
+        // Kept between starts in one file of the persistent folder, read at the first use after a start.
+        static Dictionary<string, float> values;
 
-        internal static void DeleteAllInternal() { values.Clear(); }
+        static string PrefsFile { get { return Path.Combine(EngineHost.PersistentDataPath, "PlayerPrefs.txt"); } }
 
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
+        static Dictionary<string, float> Values
+        {
+            get
+            {
+                if (values == null)
+                {
+                    values = new Dictionary<string, float>();
+                    if (File.Exists(PrefsFile))
+                    {
+                        foreach (string line in File.ReadAllLines(PrefsFile))
+                        {
+                            int split = line.LastIndexOf('=');
+                            values[line.Substring(0, split)] = float.Parse(line.Substring(split + 1), CultureInfo.InvariantCulture);
+                        }
+                    }
+                }
+                return values;
+            }
+        }
+
+        internal static void DeleteAllInternal() { values = new Dictionary<string, float>(); }
+
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
 
         public static float GetFloat(string key, float defaultValue = 0f)
         {
-            object v;
-            return values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue;
+            float v;
+            return Values.TryGetValue(key, out v) ? v : defaultValue;
         }
 
-        public static void SetFloat(string key, float value) { values[key] = value; }
+        public static void SetFloat(string key, float value) { Values[key] = value; }
 
-        public static void Save() { }
+        public static void Save()
+        {
+            Directory.CreateDirectory(EngineHost.PersistentDataPath);
+            File.WriteAllLines(PrefsFile, Values.Select(kv => kv.Key + "=" + kv.Value.ToString("R", CultureInfo.InvariantCulture)));
+        }
     }
 
     public static class Debug

@@ -1194,6 +1194,7 @@ namespace Assets.Plugins
         //SDK提供状态码的回调
         private void DownLoadGameCallback(string code)
         {
+            CancelInvoke("CheckLoadAssetsOverTime");
             if (code == APK_DOWNLOAD_SUCCESS)
             {
                 DebugUtil.Log("apk下载成功,现在开始安装", LogLevel.Dev_Core);

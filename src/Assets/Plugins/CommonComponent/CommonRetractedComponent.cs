@@ -83,23 +83,22 @@ namespace Assets.Plugins.CommonComponent
                 sourceV3.Add(retractedList[i], localPosition);
 
                 TweenPosition tweenPosition = retractedList[i].GetComponent<TweenPosition>();
-                // Finish callbacks are attached only to tweens created here. A reused
-                // TweenPosition gets none, so its move ends by the fallback timer.
-                if (tweenPosition == null)
+                bool reused = tweenPosition != null;
+                if (!reused)
                 {
                     tweenPosition = retractedList[i].gameObject.AddComponent<TweenPosition>();
-                    EventDelegate mDelegateOnFinish = new EventDelegate(MoveComplete);
-                    tweenPosition.onFinished.Add(mDelegateOnFinish);
-                    EventDelegate mDelegateOnPingPang = new EventDelegate(MoveComplete);
-                    tweenPosition.onPingPongFinished.Add(mDelegateOnPingPang);
                 }
-                else
-                {
-                    tweenPosition.ResetToBeginning();
-                }
+                EventDelegate mDelegateOnFinish = new EventDelegate(MoveComplete);
+                tweenPosition.onFinished.Add(mDelegateOnFinish);
+                EventDelegate mDelegateOnPingPang = new EventDelegate(MoveComplete);
+                tweenPosition.onPingPongFinished.Add(mDelegateOnPingPang);
                 tweenPosition.from = localPosition;
                 tweenPosition.to = targetV3;
                 tweenPosition.duration = duration;
+                if (reused)
+                {
+                    tweenPosition.ResetToBeginning();
+                }
                 tweenPosition.enabled = false;
                 tweenPosList.Add(tweenPosition);
 
@@ -188,12 +187,10 @@ namespace Assets.Plugins.CommonComponent
                     }
                     tweenPosition.PlayReverse();
                 }
-                // Sits inside the loop, so it fires once per item, each time with the state from
-                // before the move.
-                if (StartMoveCallBack != null)
-                {
-                    StartMoveCallBack(curState);
-                }
+            }
+            if (StartMoveCallBack != null)
+            {
+                StartMoveCallBack(curState);
             }
         }
 
@@ -251,13 +248,12 @@ namespace Assets.Plugins.CommonComponent
             // Stays set until AfterMoveComlete runs. Until then clicks here and on partners are
             // refused.
             onPingPongMove = true;
+            // Flipped here so that AfterMoveComlete's flip leaves the state as it was.
+            curState = !curState;
             foreach (TweenPosition tweenPosition in tweenPosList)
             {
                 tweenPosition.enabled = true;
                 tweenPosition.style = UITweener.Style.PingPong;
-                // Toggled once per item, so the net flip depends on the item count: two items
-                // leave curState unchanged, three flip it.
-                curState = !curState;
             }
             if (moveBtnTweenRotation != null)
             {
@@ -291,7 +287,7 @@ namespace Assets.Plugins.CommonComponent
             }
         }
 
-        void Destroy()
+        void OnDestroy()
         {
             GlobalFrameManager.GetInstance().clearRealTimeIntervalByFun(AfterMoveComlete);
         }
