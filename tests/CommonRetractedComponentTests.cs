@@ -70,6 +70,7 @@ public class CommonRetractedComponentTests
     public void ClicksAreIgnoredWhileBlocked()
     {
         CommonRetractedComponent partner = Make();
+        Transform partnerItem = a;
         CommonRetractedComponent c = Make();
         c.AddPartner(partner);
         c.CanMove = false;
@@ -82,8 +83,8 @@ public class CommonRetractedComponentTests
         Assert.False(c.OnMove);
         GameScene.RunTimedFrames(22);
         Assert.True(partner.CurState);
-        Assert.True(a.gameObject.activeSelf);
-        Assert.Equal(PosA, a.localPosition);
+        Assert.True(partnerItem.gameObject.activeSelf);
+        Assert.Equal(PosA, partnerItem.localPosition);
         c.PlayPingPong();
         Click();
         Assert.False(c.OnMove);
