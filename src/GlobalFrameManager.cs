@@ -65,8 +65,8 @@ public class GlobalFrameManager
             _timeObjects.Clear();
         }
 
-        _lastRealTime = 0;
-        _lastTime = 0;
+        _lastRealTime = Time.realtimeSinceStartup;
+        _lastTime = Time.time;
 
         updateCallback = null;
         fixedUpdateCallback = null;
@@ -172,7 +172,7 @@ public class GlobalFrameManager
                 {
                     _frameObjects[i].checkExecute();
 
-                    if (_frameObjects[i].isFinish())
+                    if (_frameObjects.Count > i && _frameObjects[i].isFinish())
                     {
                         _frameObjects.RemoveAt(i);
                     }
@@ -188,7 +188,7 @@ public class GlobalFrameManager
                 {
                     _realTimeObjects[i].checkExecute(mSec);
 
-                    if (_realTimeObjects[i].isFinish())
+                    if (_realTimeObjects.Count > i && _realTimeObjects[i].isFinish())
                     {
                         _realTimeObjects.RemoveAt(i);
                     }
@@ -204,7 +204,7 @@ public class GlobalFrameManager
                 {
                     _timeObjects[i].checkExecute(mSec);
 
-                    if (_timeObjects[i].isFinish())
+                    if (_timeObjects.Count > i && _timeObjects[i].isFinish())
                     {
                         _timeObjects.RemoveAt(i);
                     }

@@ -60,7 +60,7 @@ public class UvAnimation : MonoBehaviour
                 {
                     for(int i = 0; i < uvs.Length; i++)
                     {
-                        uvs[i] = new Vector2(uvs[i].y, uvs[i].x);
+                        uvs[i] = new Vector2(uvs[i].y, 1- uvs[i].x);
                     }
                 }
                     break;
@@ -76,7 +76,7 @@ public class UvAnimation : MonoBehaviour
                 {
                     for(int i = 0; i < uvs.Length; i++)
                     {
-                        uvs[i] = new Vector2(1- uvs[i].y, 1- uvs[i].x);
+                        uvs[i] = new Vector2(1- uvs[i].y, uvs[i].x);
                     }
                 }
                     break;

@@ -143,17 +143,45 @@ public class AssetManagerTests
         Assert.True(EngineHost.RunUntil(() => manifest, 10));
         Assert.Equal(new[] { "firstdependenciseui", "dependenciseui" }, WwwLoader.allDependencises);
 
-        // Started at once: a queued bundle holds the only slot while its dependency waits in the queue.
         BaseLoader view = null;
         Assets.loadAssetBundle("Asset/", "nonetworkui", null, l =>
         {
             view = l;
             Assert.Equal(DownLoadState.Loaded, Assets.tempRecordDic["Asset/firstdependenciseui"].state);
-        }, true);
+        });
         Assert.True(EngineHost.RunUntil(() => view != null, 20));
         Assert.True(WwwLoader.loadDependenciseDic["firstdependenciseui"]);
         Assert.Empty(WwwLoader.waitLoaderDic);
         Assert.IsType<GameObject>(((WwwLoader)view).assetBundle.mainAsset);
+    }
+
+    [Fact]
+    public void BundleWaitsForEachUnfinishedDependencyAndFailsWithAFailedOne()
+    {
+        Bundle(EngineHost.StreamingAssetsPath, "t5/m", "m.manifest", "t5x: t5d1 t5d2\nt5y: t5d1\nt5z: t5gone");
+        foreach (string n in new[] { "t5x", "t5y", "t5z", "t5d1", "t5d2" })
+            Bundle(EngineHost.StreamingAssetsPath, "Asset/" + n, n + ".txt", n);
+        WwwLoader m = Assets.loadAssetBundle("t5/", "m", null, null, true);
+        EngineHost.RunUntil(() => m.state == DownLoadState.Loaded, 10);
+        AssetManager.assetManiFest = (AssetBundleManifest)m.LoadAllAssets()[0];
+        // Asked for by another loader and not yet loaded.
+        WwwLoader.loadDependenciseDic["t5d1"] = false;
+
+        List<string> done = new List<string>();
+        WwwLoader x = Assets.loadAssetBundle("Asset/", "t5x", null, l => done.Add("x"), true);
+        WwwLoader y = Assets.loadAssetBundle("Asset/", "t5y", null, l => done.Add("y"), true);
+        Assert.Equal(new[] { "t5d1", "t5d2" }, WwwLoader.waitLoaderDic[x]);
+        EngineHost.RunFrames(5);
+        Assert.Empty(done);
+        Assets.loadAssetBundle("Asset/", "t5d1", null, null, true);
+        Assert.True(EngineHost.RunUntil(() => done.Count == 2, 10));
+        Assert.Equal(DownLoadState.Init, y.state);
+
+        BaseLoader failed = null;
+        Assets.loadAssetBundle("Asset/", "t5z", null, l => Assert.Fail("loaded"), true, failCallBack: l => failed = l);
+        Assert.True(EngineHost.RunUntil(() => failed != null, 10));
+        Assert.False(WwwLoader.loadDependenciseDic.ContainsKey("t5gone"));
+        Assert.Empty(WwwLoader.waitLoaderDic);
     }
 
     [Fact]
@@ -162,9 +190,13 @@ public class AssetManagerTests
         Bundle(EngineHost.StreamingAssetsPath, "t5/slow", "s.txt", "S");
         Assets.StartLoaderTimeUpdate();
         BaseLoader failed = null;
-        BaseLoader loader = Assets.loadAsset(FilePath.dataPath, "t5/slow", null, l => { }, AssetType.ASSET_BUNDLE, true, failCallBack: l => failed = l, outOfTimeLength: 0.01f);
+        bool finished = false;
+        BaseLoader loader = Assets.loadAsset(FilePath.dataPath, "t5/slow", null, l => finished = true, AssetType.ASSET_BUNDLE, true, failCallBack: l => failed = l, outOfTimeLength: 0.01f);
         EngineHost.Frame();
         Assert.Same(loader, failed);
         Assert.DoesNotContain(loader, Assets.timeUpdateLoader);
+        // The timed-out load is stopped: it does not finish later.
+        EngineHost.RunFrames(5);
+        Assert.False(finished);
     }
 }

@@ -160,6 +160,6 @@ public class EffectsTests
         string uvs = "";
         foreach (UvAnimation.RotationMode r in new[] { UvAnimation.RotationMode.ENull, UvAnimation.RotationMode.E90, UvAnimation.RotationMode.E180, UvAnimation.RotationMode.E270 })
             uvs += Uv(UvAnimation.PlayMode.Loop, 1, 0, r).GetComponent<MeshFilter>().mesh.uv[0];
-        Assert.Equal("(0.1, 0.2)(0.2, 0.1)(0.9, 0.8)(0.8, 0.9)", uvs);
+        Assert.Equal("(0.1, 0.2)(0.2, 0.9)(0.9, 0.8)(0.8, 0.1)", uvs);
     }
 }

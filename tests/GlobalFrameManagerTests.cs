@@ -77,4 +77,20 @@ public class GlobalFrameManagerTests
         gfm.FixedUpdate();
         Assert.Equal(2, fixedUpdates);
     }
+
+    [Fact]
+    public void ResetStartsTheClocksAfreshAndMayComeFromACallback()
+    {
+        Run(60);
+        gfm.ResetSingleton();
+        gfm.waitForTime(Rec("t"), 500);
+        gfm.waitForRealTime(Rec("r"), 500);
+        Run(1);
+        Assert.Empty(log);
+
+        gfm.setFrameInterval(fo => gfm.ResetSingleton(), 1);
+        gfm.setFrameInterval(Rec("f"), 1);
+        Run(2);
+        Assert.Equal(new[] { "f@62" }, log);
+    }
 }

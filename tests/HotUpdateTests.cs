@@ -63,6 +63,17 @@ public class HotUpdateTests
             Assert.False(File.Exists(Stored("AssetsMD5.xml")));
             Assert.False(File.Exists(Stored("Config/GameVersion.txt")));
             Assert.Equal(FilePath.dataPath, AssetManager.Instance.loadAssetBundle("Asset/", "nonetworkui").path);
+
+            // A bundle stored by an earlier update still loads from persistentDataPath.
+            string host = FilePath.targetFilePath;
+            GameScene.Reset();
+            FilePath.targetFilePath = host;
+            File.WriteAllText(Stored("AssetsMD5.xml"), "<root><asset URL=\"Asset/nonetworkui\" MD5=\"0\" Size=\"0.01\" /></root>");
+            GameScene.Boot();
+            Assert.True(Player.WaitForPrompt());
+            Player.Tap("panel/closeBtn");
+            Assert.True(Player.ReachLogin());
+            Assert.Equal(FilePath.persistentDataPath, AssetManager.Instance.loadAssetBundle("Asset/", "nonetworkui").path);
         }
     }
 

@@ -75,6 +75,11 @@ public class NoNetWorkViewTests
         view.SetViewType(ViewType.SingleBtn, "ok", "", "当前网络:", null);
         EngineHost.Frame();
         Assert.Equal("当前网络:移动网络", Player.Prompt);
+
+        view.SetViewType(ViewType.SingleBtn, "ok", "", "更新大小:1MB\n当前网络:移动网络\n是否更新?", null);
+        EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        EngineHost.SendFocus(true);
+        Assert.Equal("更新大小:1MB\n当前网络:WIFI\n是否更新?", Player.Prompt);
     }
 
     // Polling as after the settings button: no network, a HotUpdate at its first step; the first check runs next frame.

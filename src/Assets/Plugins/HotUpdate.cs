@@ -439,7 +439,7 @@ namespace Assets.Plugins
                 {
                     break;
                 }
-                apkName = "PianoStar" + _serverMainVersion;
+                apkName = "PianoStar" + j;
                 if (GameGlobalSDKSingle.androidSDK.IsExistApk(apkName) == 1)
                 {
                     DebugUtil.Log(apkName + "存在，进行删除", LogLevel.Dev_Core);
@@ -532,6 +532,9 @@ namespace Assets.Plugins
         private void CancelHotUpdate()
         {
             DebugUtil.Log("玩家主动取消了热更新，直接进游戏", LogLevel.Dev_Core);
+            //已有的热更素材照旧从持久化目录加载
+            _persistentDic = xmlToDictionary(_persistentXmlDoc);
+            AssetManager.Instance.setVersionDic(_localDic, _persistentDic);
 
             //我不再去更新
             _curUpdateState = UpdateState.HotUpdateAllDone;
@@ -1027,7 +1030,7 @@ namespace Assets.Plugins
             if (_onCheckOverTimeLoader != null && _onCheckOverTimeLoader.getProgress() != 1)
             {
                 DebugUtil.Log("加载:" + _onCheckOverTimeLoader.getUrl(false) + "超时啦!", LogLevel.Dev_Core);
-                AssetManager.Instance.StopCoroutine(_onCheckOverTimeLoader.loadAsset());
+                AssetManager.Instance.StopCoroutine(_onCheckOverTimeLoader.loadRoutine);
                 if (_onCheckOverTimeLoader.downloader != null)
                 {
                     _onCheckOverTimeLoader.downloader.Dispose();
@@ -1077,7 +1080,7 @@ namespace Assets.Plugins
                         {
                             _onCheckOverTimeLoader.downloader.Dispose();
                         }
-                        AssetManager.Instance.StopCoroutine(_onCheckOverTimeLoader.loadAsset());
+                        AssetManager.Instance.StopCoroutine(_onCheckOverTimeLoader.loadRoutine);
                         if (_hotUpdateData.ContainsKey(_onCheckOverTimeLoader.fileName))
                         {
                             _hotUpdateData.Remove(_onCheckOverTimeLoader.fileName);
@@ -1116,7 +1119,7 @@ namespace Assets.Plugins
         #region 检验路径是否有前缀    有的话去掉
         public static string CheckPath(string path)
         {
-            string result = path.Replace("file:///", string.Empty).Replace("jar:file:///", string.Empty);
+            string result = path.Replace("jar:file:///", string.Empty).Replace("file:///", string.Empty);
             return result;
         }
         #endregion

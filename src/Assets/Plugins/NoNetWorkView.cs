@@ -239,21 +239,22 @@ public class NoNetWorkView : MonoBehaviour
 			return;
 		}
 
-		// The whole text must equal the bare prefix or one of the three known forms; only then is it
-		// swapped for the placeholder, which is then replaced with the current network name.
+		// A text that is the bare prefix, or holds one of the three known forms (the update prompt
+		// holds it on a line of its own), gets the placeholder there, which is then replaced with
+		// the current network name.
 		if (_detailLabel.text.Equals("当前网络:"))
 		{
 			_detailLabel.text = "&heheda";
 		}
-		else if (_detailLabel.text.Equals("当前网络:无"))
+		else if (_detailLabel.text.Contains("当前网络:无"))
 		{
 			_detailLabel.text  = _detailLabel.text.Replace("当前网络:无", "&heheda");
 		}
-		else if(_detailLabel.text.Equals("当前网络:WIFI"))
+		else if(_detailLabel.text.Contains("当前网络:WIFI"))
 		{
 			_detailLabel.text = _detailLabel.text.Replace("当前网络:WIFI", "&heheda");
 		}
-		else if (_detailLabel.text.Equals("当前网络:移动网络"))
+		else if (_detailLabel.text.Contains("当前网络:移动网络"))
 		{
 			_detailLabel.text = _detailLabel.text.Replace("当前网络:移动网络", "&heheda");
 		}

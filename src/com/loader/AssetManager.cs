@@ -193,7 +193,8 @@ namespace com.loader
             {
                 assetsDic.Add(fileName, new EffectLoader(path, fileName));
             }
-            currentLoader = assetsDic[fileName];
+            // Kept apart from currentLoader, which a dependency load started below replaces.
+            BaseLoader newLoader = currentLoader = assetsDic[fileName];
             if (callBack != null)
             {
                 currentLoader.assetFinishCallback += callBack;
@@ -221,7 +222,7 @@ namespace com.loader
             }
             else if (immediately)
             {
-                StartCoroutine(currentLoader.loadAsset());
+                StartCoroutine(currentLoader.loadRoutine = currentLoader.loadAsset());
             }
             else
             {
@@ -232,7 +233,7 @@ namespace com.loader
                 _waitList.Add(currentLoader);
                 loadNextAsset(null);
             }
-            return currentLoader;
+            return newLoader;
         }
 
         private List<BaseLoader> _waitList = new List<BaseLoader>();
@@ -274,7 +275,7 @@ namespace com.loader
             if (loader.tryLoadNum > 0)
             {
                 loader.tryLoadNum--;
-                StartCoroutine(loader.loadAsset());
+                StartCoroutine(loader.loadRoutine = loader.loadAsset());
                 loadNextAsset(null);
             }
             else
@@ -302,7 +303,7 @@ namespace com.loader
             if (_waitList.Count > 0 && _currentLoaderCount < _maxLoaderCount)
             {
                 BaseLoader bg = _waitList[0];
-                StartCoroutine(bg.loadAsset());
+                StartCoroutine(bg.loadRoutine = bg.loadAsset());
                 _waitList.RemoveAt(0);
                 _currentLoaderCount++;
                 loadNextAsset(null);
@@ -484,6 +485,7 @@ namespace com.loader
         /// This is the number of retries after the first attempt.
         /// </summary>
         public int tryLoadNum = 3;
+        public IEnumerator loadRoutine;//正在运行的加载协程，超时时停止它
         public BaseLoader(string path, string fileName)
         {
             this.path = path;
@@ -592,7 +594,7 @@ namespace com.loader
             if (Time.time - startLoadTime > outOfTimeLength)
             {
                 outOfTime = true;
-                AssetManager.Instance.StopCoroutine(loadAsset());
+                AssetManager.Instance.StopCoroutine(loadRoutine);
                 DebugUtil.Log(getUrl(false) + "超时啦", 4);
 
                 //如果是最后一次加载，把地址清空

@@ -177,7 +177,7 @@ namespace com.loader
 									{
 										List<string> tmpList = new List<string>
 										{
-											targetFileName
+											targetName
 										};
 										waitLoaderDic.Add(this, tmpList);
 									}
@@ -201,7 +201,7 @@ namespace com.loader
 							}
 							if (waitLoaderDic.ContainsKey(this))
 							{
-								waitLoaderDic[this] = waitList;
+								waitLoaderDic[this].AddRange(waitList);
 							}
 							else
 							{
@@ -210,11 +210,16 @@ namespace com.loader
 							int j = 0;
 							for (int count2 = pathList.Count; j < count2; j++)
 							{
-								AssetManager.Instance.loadAssetBundle(pathList[j], nameList[j]);
+								// Started at once, so a queued loader that waits here does not hold the
+								// only slot while its dependency waits in the queue behind it.
+								AssetManager.Instance.loadAssetBundle(pathList[j], nameList[j], null, null, true);
 							}
-							// No download happens on this pass. ActiveWaitLoader requests this
-							// file again through AssetManager once every name it waits for has
-							// loaded.
+						}
+						// No download happens on this pass while any dependency is unfinished.
+						// ActiveWaitLoader requests this file again through AssetManager once every
+						// name it waits for has loaded.
+						if (waitLoaderDic.ContainsKey(this))
+						{
 							yield break;
 						}
 					}
@@ -247,6 +252,23 @@ namespace com.loader
 				state = DownLoadState.LoadFailure;
 				downloader.Dispose();
 				downloader = null;
+				// A failed dependency is registered no more, and every loader waiting on it fails.
+				if (needActiveWaitLoader)
+				{
+					loadDependenciseDic.Remove(targetFileName);
+					foreach (WwwLoader item in new List<WwwLoader>(waitLoaderDic.Keys))
+					{
+						if (waitLoaderDic[item].Contains(targetFileName))
+						{
+							waitLoaderDic.Remove(item);
+							item.state = DownLoadState.LoadFailure;
+							if (item.assetFailCallback != null)
+							{
+								item.assetFailCallback(item);
+							}
+						}
+					}
+				}
 				if (assetFailCallback != null)
 				{
 					assetFailCallback(this);
@@ -426,7 +448,7 @@ namespace com.loader
 
 		private string checkPath(string path)
 		{
-			return path.Replace("file:///", string.Empty).Replace("jar:file:///", string.Empty).Replace(FilePath.serverPathRoot, string.Empty);
+			return path.Replace("jar:file:///", string.Empty).Replace("file:///", string.Empty).Replace(FilePath.serverPathRoot, string.Empty);
 		}
 
 		public T GetComponent<T>() where T : MonoBehaviour
