@@ -243,7 +243,7 @@ public class GlobalFrameManager
     * 不断循环调用一个方法
     * @return 返回FrameObject的ID
     */
-    public int setFrameInterval(FrameCallback callback, int frames, int times = 2147483647, params object[] args)
+    public int setFrameInterval(FrameCallback callback, int frames, int times = int.MaxValue, params object[] args)
     {
         if (callback == null)
         {
@@ -291,7 +291,7 @@ public class GlobalFrameManager
     #endregion
 
     #region realtime定时器
-    public int setRealtimeInterval(FrameCallback callback, int miltime, int excuteTimes = 2147483647, params object[] args)
+    public int setRealtimeInterval(FrameCallback callback, int miltime, int excuteTimes = int.MaxValue, params object[] args)
     {
         if (callback == null)
         {
@@ -339,7 +339,7 @@ public class GlobalFrameManager
 
     #region time定时器
 
-    public int setTimeInterval(FrameCallback callback, int miltime, int excuteTimes = 2147483647, params object[] args)
+    public int setTimeInterval(FrameCallback callback, int miltime, int excuteTimes = int.MaxValue, params object[] args)
     {
         if (callback == null)
         {

@@ -159,13 +159,13 @@ public class NoNetWorkView : MonoBehaviour
             _chooseBtnGo2.gameObject.SetActive(false);
 		}
 
-		DebugUtil.Log("打开NoNet界面", 4);
+		DebugUtil.Log("打开NoNet界面", DebugUtil.FILTER_MODULE);
 		gameObject.SetActive(true);
 	}
 
 	private void OnClickBtn(GameObject go)
 	{
-		DebugUtil.Log("关闭noNetWorkView click:" + go.name, 4);
+		DebugUtil.Log("关闭noNetWorkView click:" + go.name, DebugUtil.FILTER_MODULE);
 		// The view hides itself before running the callback, so a callback may reopen it through
 		// SetViewType without being hidden again.
 		gameObject.SetActive(false);
@@ -220,7 +220,7 @@ public class NoNetWorkView : MonoBehaviour
 			// a second repeating check from stacking up.
 			if (_startCheckNetWork)
 			{
-				DebugUtil.Log("开始检测网络状态", 4);
+				DebugUtil.Log("开始检测网络状态", DebugUtil.FILTER_MODULE);
 				_checkNewWorkCount = 0;
 				CancelInvoke("CheckNetWork");
 				InvokeRepeating("CheckNetWork", 0, CHECK_TIME_INTERVAL);
@@ -279,7 +279,7 @@ public class NoNetWorkView : MonoBehaviour
 		_checkNewWorkCount++;
         if (NetManager.GetCurNetType() != NetManager.NetType.NONETWORK)
 		{
-			DebugUtil.Log("有网络了", 4);
+			DebugUtil.Log("有网络了", DebugUtil.FILTER_MODULE);
 			CancelInvoke("CheckNetWork");
 			_startCheckNetWork = false;
 
@@ -287,7 +287,7 @@ public class NoNetWorkView : MonoBehaviour
 			GameLoader.hotUpdateView.ReStartCurState();
 			return;
 		}
-        DebugUtil.Log("还是木有网络", 4);
+        DebugUtil.Log("还是木有网络", DebugUtil.FILTER_MODULE);
         // 大于检测次数就弹noNetWorkView窗口
         if (_checkNewWorkCount >= MAX_CHECK_COUNT)
         {

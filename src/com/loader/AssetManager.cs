@@ -59,7 +59,7 @@ namespace com.loader
             // changes nothing.
             if (oldVersionDic != null && newVersionDic != null)
             {
-                DebugUtil.Log("设置VersionDic", 4);
+                DebugUtil.Log("设置VersionDic", DebugUtil.FILTER_MODULE);
                 this.oldVersionDic = oldVersionDic;
                 this.newVersionDic = newVersionDic;
             }
@@ -248,7 +248,7 @@ namespace com.loader
                 // used. Without both tables, dataPath is always used.
                 if (!oldVersionDic.ContainsKey(url) || newVersionDic.ContainsKey(url))
                 {
-                    DebugUtil.Log("加载新的位置" + url , 4);
+                    DebugUtil.Log("加载新的位置" + url , DebugUtil.FILTER_MODULE);
                     return loadAsset(FilePath.persistentDataPath, url, assetDic, callBack, AssetType.ASSET_BUNDLE, immediately, unload, failCallBack, false, otherCallBack) as WwwLoader;
                 }
             }
@@ -358,7 +358,7 @@ namespace com.loader
 
         public void UnloadAssetByUrl(string url,Dictionary<string,BaseLoader> assetDic,AssetType type = AssetType.ASSET_BUNDLE,bool unload = false)
         {
-            DebugUtil.Log("释放：" + url,1);
+            DebugUtil.Log("释放：" + url, DebugUtil.FILTER_WWW);
             if (assetDic == null)
             {
                 assetDic = tempRecordDic;
@@ -367,18 +367,18 @@ namespace com.loader
             {
                 WwwLoader bg = assetDic[url] as WwwLoader;
                 assetDic.Remove(url);
-                DebugUtil.Log("素材彻底释放前奏：" + url,4);
+                DebugUtil.Log("素材彻底释放前奏：" + url, DebugUtil.FILTER_MODULE);
                 if (bg != null && bg.assetBundle != null)
                 {
                     // The unload flag is passed to AssetBundle.Unload: true also destroys objects
                     // loaded from the bundle, false keeps them alive.
                     bg.assetBundle.Unload(unload);
-                    DebugUtil.Log("素材彻底释放完毕：" + url, 4);
+                    DebugUtil.Log("素材彻底释放完毕：" + url, DebugUtil.FILTER_MODULE);
                 }
             }
             else
             {
-                DebugUtil.Log("素材彻底释放有问题：" + url, 4);
+                DebugUtil.Log("素材彻底释放有问题：" + url, DebugUtil.FILTER_MODULE);
             }
         }
 
@@ -595,7 +595,7 @@ namespace com.loader
             {
                 outOfTime = true;
                 AssetManager.Instance.StopCoroutine(loadRoutine);
-                DebugUtil.Log(getUrl(false) + "超时啦", 4);
+                DebugUtil.Log(getUrl(false) + "超时啦", DebugUtil.FILTER_MODULE);
 
                 //如果是最后一次加载，把地址清空
                 if (tryLoadNum == 0 && assetsDic != null && assetsDic.ContainsKey(fileName))
@@ -626,7 +626,7 @@ namespace com.loader
         public override IEnumerator loadAsset()
         {
             content = Resources.Load<Object>(getUrl(false));
-            DebugUtil.Log("加载素材：" + getUrl(false) + ":::::::::::::" + content, 1);
+            DebugUtil.Log("加载素材：" + getUrl(false) + ":::::::::::::" + content, DebugUtil.FILTER_WWW);
             state = DownLoadState.Loaded;
             if (assetFinishCallback != null)
             {

@@ -131,7 +131,7 @@ namespace com.loader
 
 		public override IEnumerator loadAsset()
 		{
-			DebugUtil.Log("加载素材" + getUrl(false), 4);
+			DebugUtil.Log("加载素材" + getUrl(false), DebugUtil.FILTER_MODULE);
 			state = DownLoadState.Init;
 			AssetType type = GetTypeByURL(fileName);
 			bool needActiveWaitLoader = false;
@@ -226,7 +226,7 @@ namespace com.loader
 				}
 			}
 			downloader = new WWW(getUrl(true));
-			DebugUtil.Log("加载素材：" + downloader.url, 1);
+			DebugUtil.Log("加载素材：" + downloader.url, DebugUtil.FILTER_WWW);
 			state = DownLoadState.Loading;
 			startLoadTime = Time.time;
 			startCheckTime = true;
@@ -244,10 +244,10 @@ namespace com.loader
 			}
 			else if (downloader.error != null || !downloader.isDone)
 			{
-				DebugUtil.LogError("加载失败" + downloader.error, 4);
+				DebugUtil.LogError("加载失败" + downloader.error, DebugUtil.FILTER_MODULE);
 				if (downloader.error != null && !downloader.error.Contains("bust"))
 				{
-					DebugUtil.Log(downloader.error + "  ::::::::::  " + downloader.url, 1);
+					DebugUtil.Log(downloader.error + "  ::::::::::  " + downloader.url, DebugUtil.FILTER_WWW);
 				}
 				state = DownLoadState.LoadFailure;
 				downloader.Dispose();
@@ -279,7 +279,7 @@ namespace com.loader
 				size = downloader.bytesDownloaded;
 				assetBundle = downloader.assetBundle;
 				byteArr = downloader.bytes;
-				DebugUtil.Log("加载完成" + downloader.url, 4);
+				DebugUtil.Log("加载完成" + downloader.url, DebugUtil.FILTER_MODULE);
 				if (needActiveWaitLoader)
 				{
 					loadDependenciseDic[targetFileName] = true;
@@ -296,19 +296,19 @@ namespace com.loader
 					{
 						if (CreateAssetBundleFile(downloader.bytes))
 						{
-							DebugUtil.Log("本读存储成功", 4);
+							DebugUtil.Log("本读存储成功", DebugUtil.FILTER_MODULE);
 							state = DownLoadState.Stored;
 						}
 						else
 						{
-							DebugUtil.Log("本读存储失败", 4);
+							DebugUtil.Log("本读存储失败", DebugUtil.FILTER_MODULE);
 							state = DownLoadState.StoreFailure;
 						}
 					}
 				}
 				else
 				{
-					DebugUtil.Log("加载" + getUrl(false) + "异常，可能是脚本版本或者资源路径存在问题,如果是未打包的请忽略此提示", 1);
+					DebugUtil.Log("加载" + getUrl(false) + "异常，可能是脚本版本或者资源路径存在问题,如果是未打包的请忽略此提示", DebugUtil.FILTER_WWW);
 					// A response that is not a bundle counts as loaded only for ".xml" and is
 					// stored locally only for ".mid".
 					if (getUrl(false).Contains(".xml"))
@@ -323,12 +323,12 @@ namespace com.loader
 					{
 						if (CreateAssetBundleFile(downloader.bytes))
 						{
-							DebugUtil.Log("本读存储成功", 4);
+							DebugUtil.Log("本读存储成功", DebugUtil.FILTER_MODULE);
 							state = DownLoadState.Stored;
 						}
 						else
 						{
-							DebugUtil.Log("本读存储失败", 4);
+							DebugUtil.Log("本读存储失败", DebugUtil.FILTER_MODULE);
 							state = DownLoadState.StoreFailure;
 						}
 					}
@@ -424,7 +424,7 @@ namespace com.loader
 				{
 					File.Delete(text);
 				}
-				DebugUtil.Log("写入文件:" + text, 4);
+				DebugUtil.Log("写入文件:" + text, DebugUtil.FILTER_MODULE);
 				FileInfo fileInfo = new FileInfo(text);
 				stream = new FileStream(fileInfo.FullName, FileMode.OpenOrCreate, FileAccess.Write);
 				stream.Write(bytes, 0, bytes.Length);
@@ -432,7 +432,7 @@ namespace com.loader
 			}
 			catch (IOException ex)
 			{
-				DebugUtil.Log(ex.Message, 4);
+				DebugUtil.Log(ex.Message, DebugUtil.FILTER_MODULE);
 			}
 			finally
 			{
@@ -442,7 +442,7 @@ namespace com.loader
 					stream.Dispose();
 				}
 			}
-			DebugUtil.Log("+++++++++   ++++   储存文件成功" + text, 4);
+			DebugUtil.Log("+++++++++   ++++   储存文件成功" + text, DebugUtil.FILTER_MODULE);
 			return result;
 		}
 
