@@ -26,15 +26,15 @@ public class EventDispatcher
         {
             return;
         }
-        Delegate val;
-        if(_dic.TryGetValue(name, out val))
+        Delegate listeners;
+        if(_dic.TryGetValue(name, out listeners))
         {
-            if (val != callBack)
+            if (listeners != callBack)
             {
-                List<Delegate> list = new List<Delegate>(val.GetInvocationList());
+                List<Delegate> list = new List<Delegate>(listeners.GetInvocationList());
                 if (!list.Contains(callBack))
                 {
-                    _dic[name] = Delegate.Combine(val, callBack);
+                    _dic[name] = Delegate.Combine(listeners, callBack);
                 }
             }
         }
@@ -46,27 +46,27 @@ public class EventDispatcher
 
     public void removeEventListener(string name, callBack callBack)
     {
-        Delegate val;
-        if (_dic.TryGetValue(name, out val))
+        Delegate listeners;
+        if (_dic.TryGetValue(name, out listeners))
         {
-            Delegate val2 = Delegate.Remove(val, callBack);
-            if (val2 == null)
+            Delegate remaining = Delegate.Remove(listeners, callBack);
+            if (remaining == null)
             {
                 _dic.Remove(name);
             }
             else
             {
-                _dic[name] = val2;
+                _dic[name] = remaining;
             }
         }
     }
 
     public void dispatch(MyEvent e)
     {
-        Delegate val;
-        if (_dic.TryGetValue(e.name, out val))
+        Delegate listeners;
+        if (_dic.TryGetValue(e.name, out listeners))
         {
-            callBack callBack = val as callBack;
+            callBack callBack = listeners as callBack;
             if (callBack != null)
             {
                 callBack(e);

@@ -184,9 +184,9 @@ public class GameLoader : MonoBehaviour
 
     void LoadAllShaderCallBack()
     {
-        Type autoType = GameGlobalSDKSingle.assembly.GetType("AudioManager");
-        object autoManagerObj = GameGlobalSDKSingle.assembly.CreateInstance("AudioManager");
-        autoType.GetProperty("Instance").SetValue(autoManagerObj, autoManagerObj, null);
+        Type audioType = GameGlobalSDKSingle.assembly.GetType("AudioManager");
+        object audioManagerObj = GameGlobalSDKSingle.assembly.CreateInstance("AudioManager");
+        audioType.GetProperty("Instance").SetValue(audioManagerObj, audioManagerObj, null);
 
         Type ge = GameGlobalSDKSingle.assembly.GetType("Assets.Scripts.Client.GameExtendLoad");
         object geObj = GameGlobalSDKSingle.assembly.CreateInstance("Assets.Scripts.Client.GameExtendLoad");
@@ -216,10 +216,10 @@ public class GameLoader : MonoBehaviour
 
     void LoadCodeDataCallBack(com.loader.BaseLoader baseLoader)
     {
-        com.loader.WwwLoader paramWwwLoader = baseLoader as com.loader.WwwLoader;
-        if (paramWwwLoader != null)
+        com.loader.WwwLoader wwwLoader = baseLoader as com.loader.WwwLoader;
+        if (wwwLoader != null)
         {
-            UnityEngine.Object[] objs = paramWwwLoader.assetBundle.LoadAllAssets();
+            UnityEngine.Object[] objs = wwwLoader.assetBundle.LoadAllAssets();
             CodeData codeData = null;
             for (int i = 0; i < objs.Length; i++)
             {
@@ -255,10 +255,10 @@ public class GameLoader : MonoBehaviour
 
     void LoadProtoDataCallBack(com.loader.BaseLoader baseLoader)
     {
-        com.loader.WwwLoader paramWwwLoader = baseLoader as com.loader.WwwLoader;
-        if (paramWwwLoader != null)
+        com.loader.WwwLoader wwwLoader = baseLoader as com.loader.WwwLoader;
+        if (wwwLoader != null)
         {
-            UnityEngine.Object[] objArr = paramWwwLoader.LoadAllAssets();
+            UnityEngine.Object[] objArr = wwwLoader.LoadAllAssets();
             if (objArr != null && objArr.Length > 0)
             {
                 for (int i = 0, count = objArr.Length; i < count; ++i)
@@ -282,10 +282,10 @@ public class GameLoader : MonoBehaviour
 
     void LoadEcodeDataCallBack(com.loader.BaseLoader baseLoader)
     {
-        com.loader.WwwLoader paramWwwLoader = baseLoader as com.loader.WwwLoader;
-        if (paramWwwLoader != null)
+        com.loader.WwwLoader wwwLoader = baseLoader as com.loader.WwwLoader;
+        if (wwwLoader != null)
         {
-            UnityEngine.Object[] objArr = paramWwwLoader.LoadAllAssets();
+            UnityEngine.Object[] objArr = wwwLoader.LoadAllAssets();
             if (objArr != null && objArr.Length > 0)
             {
                 for (int i = 0, count = objArr.Length; i < count; ++i)
@@ -309,11 +309,11 @@ public class GameLoader : MonoBehaviour
     }
     void LoadConfigDataCallBack(com.loader.BaseLoader baseLoader)
     {
-        com.loader.WwwLoader paramWwwLoader = baseLoader as com.loader.WwwLoader;
+        com.loader.WwwLoader wwwLoader = baseLoader as com.loader.WwwLoader;
         List<TextAsset> dataList = new List<TextAsset>();
-        if (paramWwwLoader != null)
+        if (wwwLoader != null)
         {
-            UnityEngine.Object[] objs = paramWwwLoader.assetBundle.LoadAllAssets();
+            UnityEngine.Object[] objs = wwwLoader.assetBundle.LoadAllAssets();
             ConfigData data = null;
             for (int i = 0; i < objs.Length; i++)
             {

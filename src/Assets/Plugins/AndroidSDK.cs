@@ -19,11 +19,11 @@ namespace Assets.Plugins
         /// </summary>
         public AndroidSDK()
         {
-            var UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 
-            if (null != UnityPlayer)
+            if (null != unityPlayer)
             {
-                _ajo = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+                _ajo = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
             }
         }
 

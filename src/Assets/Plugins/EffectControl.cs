@@ -174,12 +174,12 @@ public class EffectControl : MonoBehaviour
             {
                 // These are shared materials, so the new queue applies to every renderer using
                 // them, not only this effect.
-                Material[] _g_m_s = renders[i].sharedMaterials;
-                if (_g_m_s != null && _g_m_s.Length > 0)
+                Material[] materials = renders[i].sharedMaterials;
+                if (materials != null && materials.Length > 0)
                 {
-                    for (int j = 0; j < _g_m_s.Length; j++)
+                    for (int j = 0; j < materials.Length; j++)
                     {
-                        _g_m_s[j].renderQueue = _renderQ;
+                        materials[j].renderQueue = _renderQ;
                     }
                 }
             }

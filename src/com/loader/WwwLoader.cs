@@ -109,24 +109,24 @@ namespace com.loader
 		/// </summary>
 		public override float getProgress()
 		{
-			float num = 0f;
+			float progress = 0f;
 			if (state == DownLoadState.Loaded || state == DownLoadState.Stored)
 			{
-				num = 1f;
+				progress = 1f;
 			}
 			else if (state == DownLoadState.Init)
 			{
-				num = 0f;
+				progress = 0f;
 			}
 			else if (state == DownLoadState.LoadFailure || state == DownLoadState.StoreFailure)
 			{
-				num = -1f;
+				progress = -1f;
 			}
 			else if (state == DownLoadState.Loading)
 			{
-				num = ((downloader != null) ? downloader.progress : 1f);
+				progress = ((downloader != null) ? downloader.progress : 1f);
 			}
-			return num;
+			return progress;
 		}
 
 		public override IEnumerator loadAsset()
@@ -207,8 +207,7 @@ namespace com.loader
 							{
 								waitLoaderDic.Add(this, waitList);
 							}
-							int j = 0;
-							for (int count2 = pathList.Count; j < count2; j++)
+							for (int j = 0, count = pathList.Count; j < count; j++)
 							{
 								// Started at once, so a queued loader that waits here does not hold the
 								// only slot while its dependency waits in the queue behind it.
@@ -349,7 +348,7 @@ namespace com.loader
 			}
 		}
 
-		private void ActiveWaitLoader(string str)
+		private void ActiveWaitLoader(string dependencyName)
 		{
 			if (waitLoaderDic.Count > 0)
 			{
@@ -358,26 +357,26 @@ namespace com.loader
 				List<WwwLoader> list = new List<WwwLoader>();
 				foreach (KeyValuePair<WwwLoader, List<string>> item in waitLoaderDic)
 				{
-					if (item.Value.Contains(str))
+					if (item.Value.Contains(dependencyName))
 					{
 						list.Add(item.Key);
 					}
 				}
 				if (list.Count > 0)
 				{
-					foreach (WwwLoader item2 in list)
+					foreach (WwwLoader waitingLoader in list)
 					{
-						waitLoaderDic[item2].Remove(str);
-						if (waitLoaderDic[item2].Count == 0)
+						waitLoaderDic[waitingLoader].Remove(dependencyName);
+						if (waitLoaderDic[waitingLoader].Count == 0)
 						{
-							waitLoaderDic.Remove(item2);
-							if (item2.assetsDic.ContainsKey(item2.fileName))
+							waitLoaderDic.Remove(waitingLoader);
+							if (waitingLoader.assetsDic.ContainsKey(waitingLoader.fileName))
 							{
-								item2.assetsDic.Remove(item2.fileName);
+								waitingLoader.assetsDic.Remove(waitingLoader.fileName);
 							}
 							// The waiting loader's assetsDic entry is dropped so its new request
 							// goes through instead of finding the old one.
-							AssetManager.Instance.loadAssetBundle(string.Empty, item2.fileName, item2.assetsDic, item2.assetFinishCallback, true, item2.unload, item2.assetFailCallback);
+							AssetManager.Instance.loadAssetBundle(string.Empty, waitingLoader.fileName, waitingLoader.assetsDic, waitingLoader.assetFinishCallback, true, waitingLoader.unload, waitingLoader.assetFailCallback);
 						}
 					}
 				}
@@ -403,13 +402,13 @@ namespace com.loader
 			Stream stream = null;
 			// '|' becomes '.' and anything from '?' on is dropped, e.g. "ui/a|b?v=2" is stored as
 			// "ui/a.b".
-			string text = checkPath(FilePath.persistentDataPath + fileName.Replace("|", "."));
-			int num = text.IndexOf("?");
-			if (num >= 0)
+			string filePath = checkPath(FilePath.persistentDataPath + fileName.Replace("|", "."));
+			int queryIndex = filePath.IndexOf("?");
+			if (queryIndex >= 0)
 			{
-				text = text.Substring(0, num);
+				filePath = filePath.Substring(0, queryIndex);
 			}
-			string path = text.Substring(0, text.LastIndexOf("/"));
+			string path = filePath.Substring(0, filePath.LastIndexOf("/"));
 			bool result = false;
 			try
 			{
@@ -420,12 +419,12 @@ namespace com.loader
 				}
 				// The old file is deleted so that OpenOrCreate cannot leave trailing bytes from a
 				// longer earlier file.
-				if (File.Exists(text))
+				if (File.Exists(filePath))
 				{
-					File.Delete(text);
+					File.Delete(filePath);
 				}
-				DebugUtil.Log("写入文件:" + text, DebugUtil.FILTER_MODULE);
-				FileInfo fileInfo = new FileInfo(text);
+				DebugUtil.Log("写入文件:" + filePath, DebugUtil.FILTER_MODULE);
+				FileInfo fileInfo = new FileInfo(filePath);
 				stream = new FileStream(fileInfo.FullName, FileMode.OpenOrCreate, FileAccess.Write);
 				stream.Write(bytes, 0, bytes.Length);
 				result = true;
@@ -442,7 +441,7 @@ namespace com.loader
 					stream.Dispose();
 				}
 			}
-			DebugUtil.Log("+++++++++   ++++   储存文件成功" + text, DebugUtil.FILTER_MODULE);
+			DebugUtil.Log("+++++++++   ++++   储存文件成功" + filePath, DebugUtil.FILTER_MODULE);
 			return result;
 		}
 
