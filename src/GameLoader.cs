@@ -226,8 +226,7 @@ public class GameLoader : MonoBehaviour
                 codeData = objs[i] as CodeData;
                 if (codeData != null)
                 {
-                    Assembly ass = Assembly.Load(codeData.data);
-                    GameGlobalSDKSingle.assembly = ass;
+                    GameGlobalSDKSingle.assembly = Assembly.Load(codeData.data);
                     break;
                 }
             }
@@ -347,8 +346,7 @@ public class GameLoader : MonoBehaviour
     {
         string path = Application.dataPath.Replace("/Assets", string.Empty);
         path += "/Library" + "/ScriptAssemblies" + "/Assembly-CSharp.dll";
-        Assembly ass = Assembly.LoadFrom(path);
-        GameGlobalSDKSingle.assembly = ass;
+        GameGlobalSDKSingle.assembly = Assembly.LoadFrom(path);
     }
  
     void LoadConfig(UnityEngine.Object[] objArr)

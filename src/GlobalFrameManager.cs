@@ -254,8 +254,7 @@ public class GlobalFrameManager
             _frameObjects = new List<FrameObject>();
         }
         FRAMEOBJECT_INDEX++;
-        int curIndex = FRAMEOBJECT_INDEX;
-        FrameObject fo = new FrameObject(curIndex, callback, frames, times);
+        FrameObject fo = new FrameObject(FRAMEOBJECT_INDEX, callback, frames, times);
         if (args != null && args.Length > 0)
         {
             fo.param1 = args[0];
@@ -302,8 +301,7 @@ public class GlobalFrameManager
             _realTimeObjects = new List<FrameObject>();
         }
         FRAMEOBJECT_INDEX++;
-        int curIndex = FRAMEOBJECT_INDEX;
-        FrameObject fo = new FrameObject(curIndex, callback, miltime, excuteTimes);
+        FrameObject fo = new FrameObject(FRAMEOBJECT_INDEX, callback, miltime, excuteTimes);
         if (args != null && args.Length > 0)
         {
             fo.param1 = args[0];
@@ -350,8 +348,7 @@ public class GlobalFrameManager
             _timeObjects = new List<FrameObject>();
         }
         FRAMEOBJECT_INDEX++;
-        int curIndex = FRAMEOBJECT_INDEX;
-        FrameObject fo = new FrameObject(curIndex, callback, miltime, excuteTimes);
+        FrameObject fo = new FrameObject(FRAMEOBJECT_INDEX, callback, miltime, excuteTimes);
         if (args != null && args.Length > 0)
         {
             fo.param1 = args[0];

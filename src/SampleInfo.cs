@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class SampleInfo : MonoBehaviour
 {
-    public SampleInfo()
-    {
-    }
-
 	/// <summary>
 	/// OnGUI can run several times each frame, so the labels and the button are rebuilt on every
 	/// call.

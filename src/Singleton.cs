@@ -2,7 +2,7 @@ public class Singleton<T> where T : new()
 {
     protected Singleton() { }
 
-    private static T instance = default(T) == null ? new T() : default(T);
+    private static T instance = new T();
 
     public static T Instance{
         get

@@ -1,16 +1,15 @@
-using System;
 using UnityEngine;
 
 public class UpdateUIRoot : MonoBehaviour
 {
     private void Awake()
 	{
-        UIRoot root = base.GetComponent<UIRoot>();
+        UIRoot root = GetComponent<UIRoot>();
         root.scalingStyle = UIRoot.Scaling.Constrained;
         root.manualHeight = 1280 * Screen.height / Screen.width;
-        base.gameObject.SetActive(false);
-        base.gameObject.SetActive(true);
+        gameObject.SetActive(false);
+        gameObject.SetActive(true);
 
-        UnityEngine.Object.Destroy(this);
+        Destroy(this);
 	}
 }

@@ -30,8 +30,7 @@ public class iOSBridge {
 	}
 	
 	public static int getParameter(int usbMidiType){
-		int result = _getParameter(usbMidiType);
-		return result;
+		return _getParameter(usbMidiType);
 	}
 	
 	public static void note(int key, int velocity, bool open){

@@ -10,29 +10,17 @@ namespace ProtoBuf
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = false), ImmutableObject(true)]
 	public sealed class ProtoBeforeSerializationAttribute : Attribute
 	{
-		public ProtoBeforeSerializationAttribute()
-		{
-		}
 	}
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = false), ImmutableObject(true)]
 	public sealed class ProtoAfterSerializationAttribute : Attribute
 	{
-		public ProtoAfterSerializationAttribute()
-		{
-		}
 	}
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = false), ImmutableObject(true)]
 	public sealed class ProtoBeforeDeserializationAttribute : Attribute
 	{
-		public ProtoBeforeDeserializationAttribute()
-		{
-		}
 	}
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = false), ImmutableObject(true)]
 	public sealed class ProtoAfterDeserializationAttribute : Attribute
 	{
-		public ProtoAfterDeserializationAttribute()
-		{
-		}
 	}
 }

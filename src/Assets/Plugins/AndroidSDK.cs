@@ -58,9 +58,7 @@ namespace Assets.Plugins
         public string GetDeviceDetail()
         {
             DebugUtil.Log("获取设备信息");
-            string deviceDetail = string.Empty;
-            deviceDetail = _ajo.Call<string>("getDeviceDetail");
-            return deviceDetail;
+            return _ajo.Call<string>("getDeviceDetail");
         }
 
         public void Restart()
@@ -90,27 +88,21 @@ namespace Assets.Plugins
         public int DeleteApk(string apkName)
         {
             DebugUtil.Log("删除apk");
-            int result = 0;
             // The int codes returned here and by IsExistApk come straight from the activity
             // method; their meaning is set there.
-            result = _ajo.Call<int>("DeleteApk", apkName);
-            return result;
+            return _ajo.Call<int>("DeleteApk", apkName);
         }
 
         public int IsExistApk(string apkName)
         {
             DebugUtil.Log("apk是否存在");
-            int result = 0;
-            result = _ajo.Call<int>("IsExistApk", apkName);
-            return result;
+            return _ajo.Call<int>("IsExistApk", apkName);
         }
 
         public int GetApkSize(string url)
         {
             DebugUtil.Log("获取apk大小");
-            int size = 0;
-            size = _ajo.Call<int>("GetApkSize", url);
-            return size;
+            return _ajo.Call<int>("GetApkSize", url);
         }
 
         public void CreateSpeech()

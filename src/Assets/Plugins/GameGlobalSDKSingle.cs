@@ -60,14 +60,12 @@ namespace Assets.Plugins
         //启动浮动tips
         public static void ShowFloatTips(string content)
         {
-            Type[] types = assembly.GetTypes();
             Type tipsType = assembly.GetType("Assets.Scripts.Client.CommonTipsManagaer");
             if (tipsType != null)
             {
                 object obj = tipsType.GetProperty("Instance").GetValue(null, null);
                 if(obj != null)
                 {
-                    MethodInfo[] infoArr = tipsType.GetMethods();
                     MethodInfo info =tipsType.GetMethod("ShowDefaultTips", new Type[] { typeof(string), typeof(bool) });
                     info.Invoke(obj, new object[] { content,true });
                 }

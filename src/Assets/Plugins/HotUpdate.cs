@@ -487,7 +487,7 @@ namespace Assets.Plugins
                     GameLoader.noNetWorkView.SetViewType(NoNetWorkView.ViewType.ForceSingleBtn, "网络设置", "", "要去【设置】里打开\n移动网络或者WIFI哦~", GameGlobalSDKSingle.androidSDK.OpenNetWorkSetting, null, null);
                     return;
                 }
-                size = (float)(size / 1024 / 1024);
+                size = size / 1024 / 1024;
                 GameLoader.noNetWorkView.SetViewType(NoNetWorkView.ViewType.ForceSingleBtn, "马上更新", "",
                     String.Format("星球总部新鲜出炉的资料包\n很多有趣的新内容在等着你哦!\n更新大小:{0}MB\n当前网络:{1}\n是否更新?", Math.Round(size,2), curNetName), StartUpdateApk, null, null);
             }

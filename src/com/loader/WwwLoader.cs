@@ -460,7 +460,7 @@ namespace com.loader
 					return gameObject.GetComponent<T>();
 				}
 			}
-			return (T)null;
+			return null;
 		}
 
 		public UnityEngine.Object[] LoadAllAssets()
