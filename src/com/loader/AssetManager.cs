@@ -302,8 +302,8 @@ namespace com.loader
             // requested.
             if (_waitList.Count > 0 && _currentLoaderCount < _maxLoaderCount)
             {
-                BaseLoader bg = _waitList[0];
-                StartCoroutine(bg.loadRoutine = bg.loadAsset());
+                BaseLoader nextLoader = _waitList[0];
+                StartCoroutine(nextLoader.loadRoutine = nextLoader.loadAsset());
                 _waitList.RemoveAt(0);
                 _currentLoaderCount++;
                 loadNextAsset(null);
@@ -365,14 +365,14 @@ namespace com.loader
             }
             if (assetDic.ContainsKey(url))
             {
-                WwwLoader bg = assetDic[url] as WwwLoader;
+                WwwLoader wwwLoader = assetDic[url] as WwwLoader;
                 assetDic.Remove(url);
                 DebugUtil.Log("素材彻底释放前奏：" + url, DebugUtil.FILTER_MODULE);
-                if (bg != null && bg.assetBundle != null)
+                if (wwwLoader != null && wwwLoader.assetBundle != null)
                 {
                     // The unload flag is passed to AssetBundle.Unload: true also destroys objects
                     // loaded from the bundle, false keeps them alive.
-                    bg.assetBundle.Unload(unload);
+                    wwwLoader.assetBundle.Unload(unload);
                     DebugUtil.Log("素材彻底释放完毕：" + url, DebugUtil.FILTER_MODULE);
                 }
             }
